@@ -1,0 +1,8 @@
+namespace ConfigureMosaic
+{
+    using System.Windows;
+
+    public partial class App : Application
+    {
+    }
+}
