@@ -551,7 +551,7 @@ namespace ConfigureMosaicVM
                     }
 
                     // last operation was a success
-                    if (this._lGPUDisplayInfo.Count > 0)
+                    if (this.GPUDisplayInfoQ > 0)
                     {
                         strStatus += string.Format("{0}.<LineBreak/>", "Initialized");
                         bInit = true;
@@ -1567,10 +1567,11 @@ namespace ConfigureMosaicVM
         {
             if (!string.IsNullOrEmpty(tool))
             {
+                Process proc = null;
                 try
                 {
                     string strTmp = null;
-                    Process proc = new Process();
+                    proc = new Process();
 
                     // The "runas" verb needs UseShellExecute, which rules out redirecting output.
                     // The command therefore runs through cmd, with its output sent to the temp
@@ -1635,6 +1636,10 @@ namespace ConfigureMosaicVM
                 }
                 catch
                 {
+                }
+                finally
+                {
+                    proc?.Dispose();
                 }
             }
 
