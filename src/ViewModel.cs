@@ -844,9 +844,9 @@ namespace ConfigureMosaicVM
         public int RemainingGPUDisplaysFor(GridConfig gc)
         {
             int iStart;
-            int iID = this._lGridConfig.IndexOf(gc);
-            int iReamin = this._lGPUDisplayInfo != null ? this._lGPUDisplayInfo.Count : 0;
-            if (iID < 0)
+            int iIdx = this._lGridConfig.IndexOf(gc);
+            int iRemain = this._lGPUDisplayInfo != null ? this._lGPUDisplayInfo.Count : 0;
+            if (iIdx < 0)
             {
                 return 0;
             }
@@ -854,17 +854,17 @@ namespace ConfigureMosaicVM
             // One is subtracted for the placeholder, then the display counts of all grids before
             // gc. Example: the placeholder plus 6 displays, with earlier grids using 2 and 1,
             // leaves 3.
-            iReamin--;
-            for (iStart = 0; iStart < iID; iStart++)
+            iRemain--;
+            for (iStart = 0; iStart < iIdx; iStart++)
             {
-                iReamin -= this._lGridConfig[iStart].DisplayQ;
+                iRemain -= this._lGridConfig[iStart].DisplayQ;
             }
 
-            if (iReamin <= 0)
+            if (iRemain <= 0)
             {
                 return 0;
             }
-            return iReamin;
+            return iRemain;
         }
 
         /// <summary>
@@ -876,11 +876,11 @@ namespace ConfigureMosaicVM
             bool bSet;
             int iEnd;
             int iStart;
-            int iID = this._lGridConfig.IndexOf(gc);
+            int iIdx = this._lGridConfig.IndexOf(gc);
             int iGPUDs = this._lGPUDisplayInfo != null ? this._lGPUDisplayInfo.Count : 0;
 
             // Nothing to do without at least one real display besides the placeholder.
-            if(iID < 0 || iGPUDs <= 1)
+            if(iIdx < 0 || iGPUDs <= 1)
             {
                 return;
             }
@@ -908,9 +908,9 @@ namespace ConfigureMosaicVM
                 // display count and is rechecked, and every entry after that is marked unused.
                 // Continuing the example, a following grid with one display moves iStart to 7,
                 // leaving nothing to clear.
-                for (iID++; iID < iEnd; iID++)
+                for (iIdx++; iIdx < iEnd; iIdx++)
                 {
-                    gc = this._lGridConfig[iID];
+                    gc = this._lGridConfig[iIdx];
                     iStart += gc.DisplayQ;
                     gc.CheckIsReady(false);
                 }
@@ -1119,7 +1119,7 @@ namespace ConfigureMosaicVM
                 // With no resolver, external references in the file are not fetched.
                 doc.XmlResolver = null;
 
-                bool bDispSel;
+                bool bFlag;
                 GridConfig gc;
                 int i, q, iSel;
                 XmlNode xnRoot;
@@ -1178,43 +1178,43 @@ namespace ConfigureMosaicVM
                 // auto-configure on, everything else off.
                 if ((xac = xnRoot.SelectSingleNode("Common")?.Attributes) != null)
                 {
-                    if (!bool.TryParse(xac.GetNamedItem("bForceChanges")?.InnerText, out bDispSel))
+                    if (!bool.TryParse(xac.GetNamedItem("bForceChanges")?.InnerText, out bFlag))
                     {
-                        bDispSel = false;
+                        bFlag = false;
                     }
-                    this.UseForceChange = bDispSel;
+                    this.UseForceChange = bFlag;
 
-                    if (!bool.TryParse(xac.GetNamedItem("bAsAdmin")?.InnerText, out bDispSel))
+                    if (!bool.TryParse(xac.GetNamedItem("bAsAdmin")?.InnerText, out bFlag))
                     {
-                        bDispSel = false;
+                        bFlag = false;
                     }
-                    this.UseAsAdmin = bDispSel;
+                    this.UseAsAdmin = bFlag;
 
-                    if (!bool.TryParse(xac.GetNamedItem("bDispSelMode")?.InnerText, out bDispSel))
+                    if (!bool.TryParse(xac.GetNamedItem("bDispSelMode")?.InnerText, out bFlag))
                     {
-                        bDispSel = true;
+                        bFlag = true;
                     }
-                    bSerMode = bDispSel;
+                    bSerMode = bFlag;
 
-                    if (!bool.TryParse(xac.GetNamedItem("bAutoConfigOnNew")?.InnerText, out bDispSel))
+                    if (!bool.TryParse(xac.GetNamedItem("bAutoConfigOnNew")?.InnerText, out bFlag))
                     {
-                        bDispSel = true;
+                        bFlag = true;
                     }
-                    this.IsAutoConfigOnNew = bDispSel;
+                    this.IsAutoConfigOnNew = bFlag;
 
-                    if (!bool.TryParse(xac.GetNamedItem("bManualBatch")?.InnerText, out bDispSel))
+                    if (!bool.TryParse(xac.GetNamedItem("bManualBatch")?.InnerText, out bFlag))
                     {
-                        bDispSel = false;
+                        bFlag = false;
                     }
-                    this.IsManualBatch = bDispSel;
+                    this.IsManualBatch = bFlag;
 
-                    if (!bool.TryParse(xac.GetNamedItem("bDesktopConfig")?.InnerText, out bDispSel))
+                    if (!bool.TryParse(xac.GetNamedItem("bDesktopConfig")?.InnerText, out bFlag))
                     {
-                        bDispSel = false;
+                        bFlag = false;
                     }
                     // Set before the grids are replaced, so the validation below sees the loaded
                     // desktop mode.
-                    this.IsDesktopConfig = bDispSel;
+                    this.IsDesktopConfig = bFlag;
 
                     Window mwnd = bWithMainWndPos ? Application.Current.MainWindow : null;
                     // The window position is applied only when both coordinates parse.
