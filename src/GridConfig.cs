@@ -761,12 +761,12 @@ namespace ConfigureMosaicVM
                     writer.WriteStartElement("DisplayAssigns");
                     int qGridAssigns = _lDisplayAssign?.Count ?? 0;
                     if (qGridAssigns > 0) {
-                        foreach (GridDisplayAssign gdaList in _lDisplayAssign) {
+                        foreach (GridDisplayAssign gda in _lDisplayAssign) {
                             writer.WriteStartElement("DisplayAssign");
 
                             // Selection mode saves the current assignment and automatic mode saves
                             // the preferred one. Loading always restores into the preferred index.
-                            int iDisplay = (bDispSelMode ? gdaList.GPUDisplayIdx : gdaList.GPUDisplayIdxPrefered);
+                            int iDisplay = (bDispSelMode ? gda.GPUDisplayIdx : gda.GPUDisplayIdxPrefered);
                             writer.WriteAttributeString("iDisplay", iDisplay.ToString(CultureInfo.InvariantCulture));
 
                             writer.WriteEndElement();
@@ -868,7 +868,7 @@ namespace ConfigureMosaicVM
                         int qAssign = Math.Min(qAssignsXml, qAssignsList);
 
                         int idxAssign;
-                        int idGPU;
+                        int iDisplay;
                         for (idxAssign = 0; idxAssign < qAssign; idxAssign++) 
                         {
                             lAttributes = lGridDispAss[idxAssign].Attributes;
@@ -878,11 +878,11 @@ namespace ConfigureMosaicVM
                             }
                             // An unparsable or out-of-range index falls back to 0.
                             if (!int.TryParse(lAttributes.GetNamedItem("iDisplay")?.InnerText ?? string.Empty, 
-                                                NumberStyles.Integer, CultureInfo.InvariantCulture, out idGPU) 
-                                || idGPU < 0 || idGPU >= qGPUDpyInfos) {
-                                idGPU = 0;
+                                                NumberStyles.Integer, CultureInfo.InvariantCulture, out iDisplay) 
+                                || iDisplay < 0 || iDisplay >= qGPUDpyInfos) {
+                                iDisplay = 0;
                             }
-                            _lDisplayAssign[idxAssign].GPUDisplayIdxPrefered = idGPU;
+                            _lDisplayAssign[idxAssign].GPUDisplayIdxPrefered = iDisplay;
 
                         }
 
