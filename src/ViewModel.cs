@@ -1164,8 +1164,6 @@ namespace ConfigureMosaicVM
                 q = xnlGC != null ? xnlGC.Count : 0;
                 for (i = 0; i < q; i++)
                 {
-                    xnSel = xnlGC[i];
-
                     // Every attempt takes a new ID, and grids that fail to load are dropped.
                     gc = new GridConfig(this.GetNextID(), this);
                     if (gc.SerializeFromXml(xnlGC[i]))
@@ -1448,7 +1446,7 @@ namespace ConfigureMosaicVM
             PD_SimpleDataList dataList = default(PD_SimpleDataList);
 
             // create native list with desktop display definitions
-            iRet = SPCreateDynDataList(ref dataList, (ulong)q, 12, ref iErr);
+            iRet = SPCreateDynDataList(ref dataList, (ulong)q, (int)PD_SimpleDataList.ElementTyp.SimpleDesktopDisplayDef, ref iErr);
             if (iRet != 1)
             {
                 return iRet;
