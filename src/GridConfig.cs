@@ -498,7 +498,7 @@ namespace ConfigureMosaicVM
         /// </summary>
         public bool Set(ref PD_SimpleDesktopDisplayDef src, bool bPosOnly = true)
         {
-            if (src.ID != _ID)
+            if (src._ID != _ID)
                 return false;
 
             this.DesktopX = src._PosX;

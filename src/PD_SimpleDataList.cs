@@ -16,11 +16,6 @@ namespace ConfigureMosaicVM
         public int _Width;
         public int _Height;
         public int _bPrimary;
-
-        public int ID
-        {
-            get { return _ID; }
-        }
     }
 
 
